@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace BepInEx.Configuration
@@ -72,15 +73,11 @@ namespace BepInEx.Configuration
         private void Save()
         {
             var text = new StringBuilder();
-            var sections = new List<string>();
-            foreach (Setting setting in _bound)
+            // Sections in the order they were first bound.
+            foreach (IGrouping<string, Setting> section in _bound.GroupBy(s => s.Section))
             {
-                if (!sections.Contains(setting.Section)) { sections.Add(setting.Section); }
-            }
-            foreach (string section in sections)
-            {
-                text.Append("[").Append(section).Append("]\n");
-                foreach (Setting setting in _bound.FindAll(s => s.Section == section))
+                text.Append("[").Append(section.Key).Append("]\n");
+                foreach (Setting setting in section)
                 {
                     text.Append("\n# ").Append(setting.Description).Append("\n");
                     text.Append(setting.Key).Append(" = ").Append(Convert.ToString(setting.Value, CultureInfo.InvariantCulture)).Append("\n");
