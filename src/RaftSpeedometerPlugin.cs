@@ -165,8 +165,9 @@ namespace RaftSpeedometer
             }
 
             // Detection may miss the vehicle during jumps; the panel stays up until nothing has
-            // been found for the leave delay.
-            if (now - _lastOnVehicleTime > _leaveDelay.Value)
+            // been found for the leave delay. The time until the next scan is not a miss, so a
+            // delay shorter than the scan interval counts as one interval.
+            if (now - _lastOnVehicleTime > Mathf.Max(_leaveDelay.Value, ScanInterval))
             {
                 ClearVehicle();
                 return;

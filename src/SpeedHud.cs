@@ -93,8 +93,9 @@ namespace RaftSpeedometer
             // not tinted.
             Color guiColor = GUI.color;
 
-            // The texture pixel is black, so the white tint only sets the alpha of the backdrop.
-            GUI.color = new Color(1f, 1f, 1f, Clamp01(s.BackgroundOpacity));
+            // The texture pixel is white, so the tint gives each rectangle its colour: a black
+            // backdrop with the set opacity, then the accent strip.
+            GUI.color = new Color(0f, 0f, 0f, Clamp01(s.BackgroundOpacity));
             GUI.DrawTexture(new Rect(x, y, width, height), _pixel);
             GUI.color = AccentColor;
             GUI.DrawTexture(new Rect(x, y, width, accent), _pixel);
@@ -141,7 +142,7 @@ namespace RaftSpeedometer
             if (_pixel == null)
             {
                 _pixel = new Texture2D(1, 1);
-                _pixel.SetPixel(0, 0, new Color(0f, 0f, 0f, 1f));
+                _pixel.SetPixel(0, 0, new Color(1f, 1f, 1f, 1f));
                 _pixel.Apply(false, false);
                 // Hidden and not saved, so scene loads do not unload it while the HUD still uses
                 // it.

@@ -142,6 +142,12 @@ namespace RaftSpeedometer.Tests
             Assert.Equal("SHIP SPEED", Host.Texts[0]);
             host.Run(1f);
             Assert.Empty(Host.Texts);
+
+            // A delay below the scan interval still lets the speed be measured aboard.
+            host = new Host("[3 - Measurement]\nLeave Delay Seconds = 0\n");
+            host.Board<Ship>("Karve");
+            host.Run(1.5f);
+            Assert.Equal("9.7 kn", Host.Texts[1]);
         }
 
         [Fact]
