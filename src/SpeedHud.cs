@@ -142,7 +142,7 @@ namespace RaftSpeedometer
             if (_pixel == null)
             {
                 _pixel = new Texture2D(1, 1);
-                _pixel.SetPixel(0, 0, new Color(1f, 1f, 1f, 1f));
+                _pixel.SetPixel(0, 0, White);
                 _pixel.Apply(false, false);
                 // Hidden and not saved, so scene loads do not unload it while the HUD still uses
                 // it.
