@@ -228,8 +228,8 @@ namespace RaftSpeedometer
                     // Bool parameters whose name contains "log" are forced to false; other bools
                     // use their default, or false.
                     args[i] = p.Name != null && p.Name.IndexOf("log", StringComparison.OrdinalIgnoreCase) >= 0
-                        ? (object)false
-                        : (p.HasDefaultValue ? p.DefaultValue : (object)false);
+                        ? false
+                        : (p.HasDefaultValue ? p.DefaultValue : false);
                 }
                 else
                 {
